@@ -1477,7 +1477,9 @@ namespace CameraMouse.UserInterface
 					}
 					else
 					{
-						_currentFrame.RotateFlip(RotateFlipType.Rotate180FlipNone);
+						// Rotate180FlipNone as two flips: libgdiplus (Mono) double-frees on it once the bitmap has been drawn.
+						_currentFrame.RotateFlip(RotateFlipType.RotateNoneFlipX);
+						_currentFrame.RotateFlip(RotateFlipType.RotateNoneFlipY);
 					}
 				}
 				catch

@@ -8,6 +8,7 @@ namespace CameraMouse
     public enum HookType
     {
         WH_KEYBOARD_LL = 13,
+        WH_MOUSE_LL = 14,
     }
 
     // Structure contained in HOOKPROC
