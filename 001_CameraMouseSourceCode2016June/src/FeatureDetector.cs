@@ -16,7 +16,7 @@ namespace CameraMouse
 		{
 			try
 			{
-				m_eyeCascade = CvHaarClassifierCascade.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, EYE_CASCADE_FILE));
+				m_eyeCascade = CvHaarClassifierCascade.Load(Path.Combine(Path.GetDirectoryName(typeof(FeatureDetector).Assembly.Location), EYE_CASCADE_FILE));
 			}
 			catch (Exception)
 			{

@@ -1016,8 +1016,10 @@ namespace CameraMouse.UserInterface
 
 		private void CurrentFrameLock_Disposed(object sender, EventArgs e)
 		{
+			bool imageLockHeld = _currentFrameLock.WaitOne();	// the image threads may still be using it
 			if (_currentFrame != null)
 				_currentFrame.Dispose();
+			_currentFrameLock.ReleaseMutex();
 		}
 
 		private void VideoDisplay_MouseLeave(object sender, EventArgs e)

@@ -134,7 +134,7 @@ static void mouse_input(uint32_t flags, int32_t dx, int32_t dy)
 	if (flags & MOUSEEVENTF_RIGHTUP) XTestFakeButtonEvent(display, 3, False, CurrentTime);
 	if (flags & MOUSEEVENTF_MIDDLEDOWN) XTestFakeButtonEvent(display, 2, True, CurrentTime);
 	if (flags & MOUSEEVENTF_MIDDLEUP) XTestFakeButtonEvent(display, 2, False, CurrentTime);
-	XFlush(display);
+	XSync(display, False);	/* done when the call returns, as on Windows */
 }
 
 unsigned int SendInput(unsigned int count, INPUT *inputs, int size)

@@ -10,6 +10,8 @@ namespace CameraMouse.Tests
 		[Fact]
 		public void WithoutCamera_SaysSo_ThenShowsVideoWhenOneIsPlugged()
 		{
+			if (Isolated.InParent(this))
+				return;
 			string cameras = RunningProgram.Cameras();
 			using (RunningProgram program = new RunningProgram(cameras))
 			{
@@ -23,6 +25,8 @@ namespace CameraMouse.Tests
 		[Fact]
 		public void Configuration_FirstStartWritesDefaults_ChangeIsKept_UnreadableFileGivesDefaults()
 		{
+			if (Isolated.InParent(this))
+				return;
 			File.Delete(RunningProgram.ConfigFile);
 			string cameras = RunningProgram.Cameras();
 			using (RunningProgram program = new RunningProgram(cameras))
