@@ -3,7 +3,7 @@
  * Built into libuser32.so beside the exe (Mono resolves DllImport("user32.dll") to it). Each entry
  * point that the program calls does the nearest thing on the X display named by DISPLAY: screen
  * size, pointer position, key state (XQueryKeymap), clicks and motion (XTest), the focus window and
- * its name, and a low-level mouse hook called back from its own thread when the pointer moves.
+ * its name, and a low-level mouse hook called back from its own thread when the pointer moves (until unhooked).
  */
 #include <X11/Xlib.h>
 #include <X11/Xutil.h>
@@ -262,4 +262,13 @@ void *SetWindowsHookEx(int id, HOOKPROC proc, void *module, uint32_t thread)
 intptr_t CallNextHookEx(void *hook, int code, intptr_t wParam, intptr_t lParam)
 {
 	return 0;
+}
+
+int UnhookWindowsHookEx(void *hook)
+{
+	if (!hooked || hook != (void *)&hook_thread)
+		return 0;
+	hooked = 0;
+	pthread_join(hook_thread, NULL);
+	return 1;
 }
