@@ -266,16 +266,6 @@ namespace DirectShowLib
 			}
 		}
 
-		public int Width
-		{
-			get { return m_width; }
-		}
-
-		public int Height
-		{
-			get { return m_height; }
-		}
-
 		public int QueryFilterInfo(out FilterInfo pInfo)
 		{
 			pInfo = new FilterInfo();

@@ -55,10 +55,11 @@ namespace CameraMouse.Tests
 			File.Delete(RunningProgram.ConfigFile);
 			Thread answer = new Thread(delegate ()
 			{
-				Form selector = null;
-				RunningProgram.WaitFor(() => (selector = FindOpen<CameraSelector>()) != null, 20000);
-				selector.Invoke(new MethodInvoker(delegate
+				RunningProgram.WaitFor(() => RunningProgram.OnUiThread(delegate
 				{
+					CameraSelector selector = FindOpen<CameraSelector>();
+					if (selector == null)
+						return false;
 					foreach (Control c in selector.Controls)
 					{
 						if (c is ListBox)
@@ -69,7 +70,8 @@ namespace CameraMouse.Tests
 						if (c.Text == "OK")
 							((Button)c).PerformClick();
 					}
-				}));
+					return true;
+				}), 20000);
 			});
 			answer.Start();
 			using (RunningProgram program = new RunningProgram(root))

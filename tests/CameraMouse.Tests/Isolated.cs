@@ -21,7 +21,7 @@ namespace CameraMouse.Tests
 				return false;
 			string exe = typeof(Isolated).Assembly.Location;
 			// Mono (libgdiplus, X) now and then dies of a segmentation fault in a program's first
-			// seconds: a child that crashed without a test result runs again, up to three times.
+			// seconds: a child that crashed (exit code other than 0 or 1, a test failure) runs again, up to three times.
 			for (int attempt = 1; ; attempt++)
 			{
 				ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + test.GetType().FullName + " " + method);
@@ -31,7 +31,7 @@ namespace CameraMouse.Tests
 				{
 					string output = child.StandardOutput.ReadToEnd();
 					Assert.True(child.WaitForExit(180000), "the test did not end");
-					if (child.ExitCode > 1 && output.Length == 0 && attempt < 3)
+					if (child.ExitCode > 1 && attempt < 3)
 						continue;
 					Assert.True(child.ExitCode == 0, "exit code " + child.ExitCode + ": " + output);
 				}

@@ -81,6 +81,12 @@ namespace CameraMouse.Tests
 			get { return new CameraMouseConfig().FileName; }
 		}
 
+		/// <summary>Runs f on the programs' UI thread (which may be in a modal dialog).</summary>
+		public static T OnUiThread<T>(Func<T> f)
+		{
+			return (T)s_ui.Invoke(f);
+		}
+
 		public T Ui<T>(Func<T> f)
 		{
 			return (T)Form.Invoke(f);

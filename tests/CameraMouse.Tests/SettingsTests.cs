@@ -20,7 +20,7 @@ namespace CameraMouse.Tests
 			{
 				Assert.Equal("desk", program.Form.Camera.GetDisplayName());
 				program.Ui(delegate { ((Button)program.Form.Controls.Find("settings_btn", true)[0]).PerformClick(); return true; });
-				SettingsForm2 settings = CameraTests.FindOpen<SettingsForm2>();
+				SettingsForm2 settings = RunningProgram.OnUiThread(() => CameraTests.FindOpen<SettingsForm2>());
 				program.Ui(delegate
 				{
 					foreach (Control c in settings.Controls)
