@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -27,6 +28,8 @@ namespace CameraMouse.Tests
 				ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + exe + "\" " + test.GetType().FullName + " " + method);
 				start.UseShellExecute = false;
 				start.RedirectStandardOutput = true;
+				if (!Directory.Exists("/dev/snd"))	// no sound card: ALSA's null device, as stubs/start.sh does
+					start.EnvironmentVariables["ALSA_CONFIG_PATH"] = Path.Combine(Path.GetDirectoryName(exe), "null.conf");
 				using (Process child = Process.Start(start))
 				{
 					string output = child.StandardOutput.ReadToEnd();
