@@ -21,7 +21,7 @@ namespace CameraMouse.VideoCapture
 				if (string.Equals(device.Moniker, moniker))
 					m_name = device.Name;
 			}
-			m_source = new VideoSource(m_name);
+			m_source = new VideoSource(moniker);
 		}
 
 		public static List<Device> GetSources()
@@ -48,7 +48,8 @@ namespace CameraMouse.VideoCapture
 			m_autoRestart = autoRestart;
 			try
 			{
-				m_source.Open("");
+				if (!m_source.Open(""))
+					return false;
 			}
 			catch (Exception)
 			{

@@ -180,6 +180,10 @@ namespace CameraMouse.VideoCapture
 			object comObj = null;
 			lock (this)
 			{
+				this.CloseGraph();
+				foreach (VideoFormat format in this.formats)
+					DsUtils.FreeAMMediaType(format.MediaFormat);
+				this.formats.Clear();
 				this.graph = (IFilterGraph2)new FilterGraph();
 				this.mediaControl = ((IMediaControl)this.graph);
 				try
@@ -230,6 +234,7 @@ namespace CameraMouse.VideoCapture
 				}
 				catch (Exception)
 				{
+					return false;
 				}
 				finally
 				{
@@ -285,7 +290,11 @@ namespace CameraMouse.VideoCapture
 							format.FrameRate = (int)videoInt2;
 							this.formats.Add(format);
 						}
+						else
+							DsUtils.FreeAMMediaType(mediaType);
 					}
+					else
+						DsUtils.FreeAMMediaType(mediaType);
 				}
 			}
 			Marshal.FreeCoTaskMem(pSCC);
@@ -381,7 +390,7 @@ namespace CameraMouse.VideoCapture
 			DsDevice[] videoInputDevices = DsDevice.GetDevicesOfCat(FilterCategory.VideoInputDevice);
 			foreach (DsDevice videoInputDevice in videoInputDevices)
 			{
-				if (String.Equals(videoInputDevice.Name, name))
+				if (String.Equals(videoInputDevice.Name, name) || String.Equals(videoInputDevice.DevicePath, name))
 				{
 					return videoInputDevice;
 				}
@@ -553,6 +562,7 @@ namespace CameraMouse.VideoCapture
 			{
 				if (baseFilter != null)
 				{
+					this.graph.RemoveFilter(baseFilter);
 					Int32 intR = Marshal.ReleaseComObject(baseFilter);
 					baseFilter = null;
 				}
@@ -576,6 +586,8 @@ namespace CameraMouse.VideoCapture
 				foreach (VideoFormat format in this.formats)
 					DsUtils.FreeAMMediaType(format.MediaFormat);
 				this.formats.Clear();
+				this.frameMutex.Close();
+				this.disposeEvent.Close();
 				this.disposed = true;
 			}
 		}
@@ -598,7 +610,7 @@ namespace CameraMouse.VideoCapture
 			{
 				if (this.frameMutex.WaitOne())
 				{
-					if (BufferLen <= this.stride * this.videoHeight)
+					if (BufferLen >= this.stride * this.videoHeight)
 					{
 						CopyMemory(this.frameBuffer, pBuffer, this.stride * this.videoHeight);
 					}

@@ -130,6 +130,7 @@ namespace DirectShowLib
 	{
 		int AddSourceFilterForMoniker(string moniker, object bindContext, string filterName, out IBaseFilter filter);
 		int AddFilter(IBaseFilter filter, string name);
+		int RemoveFilter(IBaseFilter filter);
 	}
 
 	public interface ICaptureGraphBuilder2
@@ -453,6 +454,11 @@ namespace DirectShowLib
 		}
 
 		public int AddFilter(IBaseFilter filter, string name)
+		{
+			return 0;
+		}
+
+		public int RemoveFilter(IBaseFilter filter)
 		{
 			return 0;
 		}

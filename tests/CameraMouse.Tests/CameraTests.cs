@@ -1,10 +1,12 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using CameraMouse.UserInterface;
 using CameraMouse.VideoCapture;
+using DirectShowLib;
 using Xunit;
 
 namespace CameraMouse.Tests
@@ -44,6 +46,43 @@ namespace CameraMouse.Tests
 				Assert.Equal(Color.Blue.ToArgb(), program.FramePixel(160, 230).ToArgb());
 				Assert.Equal(Color.Lime.ToArgb(), program.FramePixel(310, 120).ToArgb());
 			}
+		}
+
+		[Fact]
+		public void Video_AFrameIsTakenFromABufferThatHoldsIt_NotFromAShorterOne()
+		{
+			if (Isolated.InParent(this))
+				return;
+			string root = RunningProgram.Cameras("webcam");
+			Environment.SetEnvironmentVariable("DSHOW_CAMERAS", root);
+			VideoSource source = new VideoSource(Path.Combine(root, "webcam"));
+			try
+			{
+				source.Open("");
+			}
+			catch (ArgumentException)	// Mono: Marshal.ReleaseComObject of the stand-in's objects
+			{
+			}
+			Directory.Delete(root, true);	// the graph delivers no more frames of its own
+			int size = source.FrameSize.Width * source.FrameSize.Height * 3;
+			Assert.Equal(320 * 240 * 3, size);
+			IntPtr frame = Marshal.AllocHGlobal(size);
+			Deliver(source, 0x5A, size + 960);	// longer than a frame
+			Assert.True(source.GetFrame(frame));
+			Assert.Equal(0x5A, Marshal.ReadByte(frame, size - 1));
+			Deliver(source, 0x11, size - 960);
+			Assert.True(source.GetFrame(frame));
+			Assert.Equal(0x5A, Marshal.ReadByte(frame, 0));
+		}
+
+		private static void Deliver(VideoSource source, byte value, int length)
+		{
+			byte[] buffer = new byte[length];
+			for (int i = 0; i < length; i++)
+				buffer[i] = value;
+			GCHandle pinned = GCHandle.Alloc(buffer, GCHandleType.Pinned);
+			((ISampleGrabberCB)source).BufferCB(0, pinned.AddrOfPinnedObject(), length);
+			pinned.Free();
 		}
 
 		[Fact]
