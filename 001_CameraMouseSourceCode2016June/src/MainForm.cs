@@ -990,7 +990,8 @@ namespace CameraMouse.UserInterface
 				return;
 			}
 			string mouseRightClickReversed = key.GetValue(swapMouseButtonsProperty) as string;
-			if (string.Equals(mouseRightClickReversed, "0"))
+			key.Close();
+			if (!string.Equals(mouseRightClickReversed, "1"))
 			{
 				CurrentConfig.MouseButtonsSwapped = false;
 				return;
@@ -1144,6 +1145,8 @@ namespace CameraMouse.UserInterface
 			m_tracker = new FeatureTracker(this);
 
 			bool success = StartCamera();
+			if (!success)
+				return;
 
 			StartThread("CursorControl");
 			StartThread("ImageAcquisition");
@@ -1239,8 +1242,8 @@ namespace CameraMouse.UserInterface
 					{
 						if (CurrentConfig.ShowCenterTarget)
 						{
-							int x = CurrentImageSize.Width / 2;
-							int y = CurrentImageSize.Height / 2;
+							int x = CurrentVideoSize.Width / 2;
+							int y = CurrentVideoSize.Height / 2;
 							int w = (int)box.Width / 3;
 							int h = (int)box.Height / 3;
 							x -= w / 2;
@@ -1444,6 +1447,9 @@ namespace CameraMouse.UserInterface
 
 		private void RegisterVideoDisplayEvents()
 		{
+			videoDisplay.MouseDown -= new MouseEventHandler(VideoDisplay_MouseDown);
+			videoDisplay.MouseEnter -= new EventHandler(VideoDisplay_MouseEnter);
+			videoDisplay.MouseLeave -= new EventHandler(VideoDisplay_MouseLeave);
 			videoDisplay.MouseDown += new MouseEventHandler(VideoDisplay_MouseDown);
 			videoDisplay.MouseEnter += new EventHandler(VideoDisplay_MouseEnter);
 			videoDisplay.MouseLeave += new EventHandler(VideoDisplay_MouseLeave);
@@ -1936,10 +1942,10 @@ namespace CameraMouse.UserInterface
 			cur = ImageToScreen(cur);
 			cur.x = cur.x * smoothing + last.x * (1f - smoothing);
 			cur.y = cur.y * smoothing + last.y * (1f - smoothing);
-			float right = (1f - m_config.RightMargin) * CurrentDeskTop.Width;
+			float right = CurrentDeskTop.X + (1f - m_config.RightMargin) * CurrentDeskTop.Width;
 			float left = CurrentDeskTop.X + m_config.LeftMargin * CurrentDeskTop.Width;
 			float top = CurrentDeskTop.Y + m_config.TopMargin * CurrentDeskTop.Height;
-			float bottom = (1f - m_config.BottomMargin) * CurrentDeskTop.Height;
+			float bottom = CurrentDeskTop.Y + (1f - m_config.BottomMargin) * CurrentDeskTop.Height;
 			if (cur.x > right)
 			{
 				m_offset.x = m_offset.x + -1f;
@@ -2001,6 +2007,8 @@ namespace CameraMouse.UserInterface
 				GreenPen.Width = 2f;
 
 			int fontSize = m_fontScale >= 2f ? 36 : 18;
+			if (myFont != null)
+				myFont.Dispose();
 			myFont = new Font(this.Font.FontFamily, fontSize);
 		}
 		#endregion help functions
@@ -2379,14 +2387,16 @@ namespace CameraMouse.UserInterface
 				Rectangle rect = new Rectangle();
 				while (!Quit && !m_form.Quit)
 				{
+					bool imageLockHeld = false;
+					BitmapData data = null;
 					try
 					{
 						try
 						{
 							m_form.GrabFrame();
-							bool imageLockHeld = m_form._currentFrameLock.WaitOne();
+							imageLockHeld = m_form._currentFrameLock.WaitOne();
 							rect = new Rectangle(0, 0, m_form._currentFrame.Width, m_form._currentFrame.Height);
-							BitmapData data = m_form._currentFrame.LockBits(rect, ImageLockMode.ReadWrite, m_form._currentFrame.PixelFormat);
+							data = m_form._currentFrame.LockBits(rect, ImageLockMode.ReadWrite, m_form._currentFrame.PixelFormat);
 							FeatureTracker tracker = m_form.Tracker;
 							IntPtr scan0 = data.Scan0;
 							Size frameSize = m_form.Camera.FrameSize;
@@ -2408,12 +2418,18 @@ namespace CameraMouse.UserInterface
 								}
 							}
 							m_form._currentFrame.UnlockBits(data);
+							data = null;
 							m_form._currentFrameLock.ReleaseMutex();
+							imageLockHeld = false;
 							m_form.RefreshVideoDisplay();
 							m_form.NewImage(this);
 						}
 						catch (Exception)
 						{
+							if (data != null)
+								m_form._currentFrame.UnlockBits(data);
+							if (imageLockHeld)
+								m_form._currentFrameLock.ReleaseMutex();
 						}
 					}
 					finally
@@ -2496,6 +2512,8 @@ namespace CameraMouse.UserInterface
 				if (!WaitForVideo())
 				{
 					Quit = true;
+					m_form.EnableRunRoutineBtn(true);
+					return;
 				}
 				m_form.BlockMouseClicks = true;
 				while (!Quit && !m_form.Quit)

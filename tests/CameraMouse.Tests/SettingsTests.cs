@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using CameraMouse.UserInterface;
@@ -43,6 +44,22 @@ namespace CameraMouse.Tests
 				program.Form.CurrentConfig.DwellTime = 1f;
 				program.Form.LoadConfig(copy);
 				Assert.Equal(3f, program.Form.CurrentConfig.DwellTime);
+
+				// A chosen camera gone by the time it is used: the selector, cancelled, leaves no capture
+				// running; another camera chosen then shows its video.
+				program.Form.SourceChangerFunction(settings, new MainForm.SourceChangedEvent(Path.Combine(root, "gone")));
+				Assert.True(RunningProgram.WaitFor(() => RunningProgram.OnUiThread(delegate
+				{
+					CameraSelector selector = CameraTests.FindOpen<CameraSelector>();
+					if (selector != null)
+						selector.Invoke(new MethodInvoker(delegate { selector.CancelButton.PerformClick(); }));
+					return selector != null;
+				}), 10000), "no camera selector");
+				Assert.True(RunningProgram.WaitFor(() => program.Form.ThreadStopped("ChangeCameraSource"), 10000));
+				Assert.True(program.Form.ThreadStopped("ImageAcquisition"));
+				Assert.True(program.Form.ThreadStopped("CursorControl"));
+				program.Form.SourceChangerFunction(settings, new MainForm.SourceChangedEvent(Path.Combine(root, "desk")));
+				Assert.True(RunningProgram.WaitFor(() => program.Form.Camera != null && program.FramePixel(160, 120).ToArgb() != Color.Black.ToArgb(), 10000));
 			}
 		}
 	}

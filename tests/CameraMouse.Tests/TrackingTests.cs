@@ -96,6 +96,33 @@ namespace CameraMouse.Tests
 				Assert.Equal(0.75f * desk.Width, target.x, 2);
 				target = form.ComputeCursorTarget(feature, new CvPoint2D32f());
 				Assert.Equal(cx - 2 * ratio, target.x, 2);
+				// a desktop that starts left of and above the primary monitor: margins from its own edges
+				form.CurrentDeskTop = new Rectangle(-1024, -100, 2048, 868);
+				form.ComputeVideoRatios();
+				form.ResetOffset(feature, MainForm.ResetOffsetType.CursorAtCenterOfMonitor);
+				config.BottomMargin = 0.25f;
+				target = form.ComputeCursorTarget(new CvPoint2D32f(300, 230), new CvPoint2D32f());
+				Assert.Equal(-1024 + 0.75f * 2048, target.x, 2);
+				Assert.Equal(-100 + 0.75f * 868, target.y, 2);
+			}
+		}
+
+		[Fact]
+		public void Run54321_WithoutVideoSignal_GivesUp_LeavingTheButtonAndFeatureClicksFree()
+		{
+			if (Isolated.InParent(this))
+				return;
+			string root = RunningProgram.Cameras();
+			RunningProgram.AddCamera(root, "covered", Frame(0, 0, false));
+			using (RunningProgram program = new RunningProgram(root))
+			{
+				Button run = (Button)program.Find("_run_54321_routine_button");
+				program.Ui(delegate { run.PerformClick(); return true; });
+				Assert.False(program.Ui(() => run.Enabled));
+				Assert.True(RunningProgram.WaitFor(() => program.Form.ThreadStopped("CenterDetect"), 30000));
+				Assert.Equal("Video stream problem", program.Message);
+				Assert.True(program.Ui(() => run.Enabled));
+				Assert.False(program.Form.BlockMouseClicks);
 			}
 		}
 

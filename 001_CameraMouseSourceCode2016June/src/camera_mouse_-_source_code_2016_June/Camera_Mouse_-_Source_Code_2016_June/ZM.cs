@@ -20,6 +20,6 @@ namespace CameraMouse
         public int scanCode;       // [in] Specifies a hardware scan code for the key
         public int flags;
         public int time;          // [in] Specifies the time stamp for this message
-        public int dwExtraInfo;   // [in] Specifies extra information associated with the message.
+        public System.IntPtr dwExtraInfo;   // [in] Specifies extra information associated with the message.
     }
 }
