@@ -1,5 +1,5 @@
 // Stand-in for DirectShowLib (the .NET DirectShow interop library), which no registry here serves.
-// It has only the members that VideoSource (002_part/src/GHB.cs) calls and builds a working capture
+// It has only the members that VideoSource (VideoCapture/VideoSource.cs) calls and builds a working capture
 // graph over folders: each sub-folder of the folder named by the environment variable DSHOW_CAMERAS
 // is a video input device (Name = folder name, DevicePath = full path); its frames are the image files
 // in it, in name order, looped, offered as one RGB24 VideoInfo format of the first image's size at
