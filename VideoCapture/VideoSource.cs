@@ -132,13 +132,13 @@ namespace CameraMouse.VideoCapture
 		{
 			get
 			{
-				List<String> ab = new List<String>();
+				List<String> descriptions = new List<String>();
 				lock (this)
 				{
 					foreach (VideoFormat format in this.formats)
-						ab.Add(format.Description);
+						descriptions.Add(format.Description);
 				}
-				return ab.ToArray();
+				return descriptions.ToArray();
 			}
 		}
 
@@ -240,17 +240,17 @@ namespace CameraMouse.VideoCapture
 				{
 					if (sourceFilter != null)
 					{
-						Int32 intR = Marshal.ReleaseComObject(sourceFilter);
+						Marshal.ReleaseComObject(sourceFilter);
 						sourceFilter = null;
 					}
 					if (sampleGrabber != null)
 					{
-						Int32 intR = Marshal.ReleaseComObject(sampleGrabber);
+						Marshal.ReleaseComObject(sampleGrabber);
 						sampleGrabber = null;
 					}
 					if (captureGraphBuilder2 != null)
 					{
-						Int32 intR = Marshal.ReleaseComObject(captureGraphBuilder2);
+						Marshal.ReleaseComObject(captureGraphBuilder2);
 						captureGraphBuilder2 = null;
 					}
 				}
@@ -260,12 +260,12 @@ namespace CameraMouse.VideoCapture
 
 		private void LoadFormats(IAMStreamConfig config)
 		{
-			int c, h;
-			int hr = config.GetNumberOfCapabilities(out c, out h);
+			int count, size;
+			int hr = config.GetNumberOfCapabilities(out count, out size);
 			VideoInfoHeader v = new VideoInfoHeader();
 			VideoStreamConfigCaps scc = new VideoStreamConfigCaps();
-			IntPtr pSCC = Marshal.AllocCoTaskMem(h);
-			for (int i = 0; i < c; i++)
+			IntPtr pSCC = Marshal.AllocCoTaskMem(size);
+			for (int i = 0; i < count; i++)
 			{
 				AMMediaType mediaType = null;
 				hr = config.GetStreamCaps(i, out mediaType, pSCC);
@@ -273,11 +273,10 @@ namespace CameraMouse.VideoCapture
 				{
 					Marshal.PtrToStructure(mediaType.formatPtr, v);
 					Marshal.PtrToStructure(pSCC, scc);
-					long videoInt = 10000000 / scc.MaxFrameInterval;
-					long videoInt2 = 10000000 / scc.MinFrameInterval;
-					String s = "{0}x{1} [{2}fps~{3}fps] ({4})";
-					String description = String.Format(s, v.BmiHeader.Width, v.BmiHeader.Height,
-						videoInt, videoInt2, DsToString.MediaSubTypeToString(mediaType.subType));
+					long minFrameRate = TimeSpan.TicksPerSecond / scc.MaxFrameInterval;
+					long maxFrameRate = TimeSpan.TicksPerSecond / scc.MinFrameInterval;
+					String description = String.Format("{0}x{1} [{2}fps~{3}fps] ({4})", v.BmiHeader.Width, v.BmiHeader.Height,
+						minFrameRate, maxFrameRate, DsToString.MediaSubTypeToString(mediaType.subType));
 					if (!description.Contains("(NV12)"))
 					{
 						if (String.Equals(DsToString.MediaFormatTypeToString(mediaType.formatType), "VideoInfo"))
@@ -287,7 +286,7 @@ namespace CameraMouse.VideoCapture
 							format.Description = description;
 							format.Width = v.BmiHeader.Width;
 							format.Height = v.BmiHeader.Height;
-							format.FrameRate = (int)videoInt2;
+							format.FrameRate = (int)maxFrameRate;
 							this.formats.Add(format);
 						}
 						else
@@ -302,18 +301,17 @@ namespace CameraMouse.VideoCapture
 
 		private void SelectFormat(IAMStreamConfig config, String resolution)
 		{
-			Boolean flag = false;
+			Boolean found = false;
 			foreach (VideoFormat f in this.formats)
 				if (String.Equals(f.Description, resolution))
 				{
 					int hr = config.SetFormat(f.MediaFormat);
-					this.selectedFormat = new VideoFormat();
 					this.selectedFormat = f;
-					flag = true;
+					found = true;
 					DsError.ThrowExceptionForHR(hr);
 					break;
 				}
-			if (flag == false)
+			if (!found)
 			{
 				VideoFormat selected = null;
 				List<VideoFormat> list = new List<VideoFormat>();
@@ -343,13 +341,13 @@ namespace CameraMouse.VideoCapture
 							list.Add(format);
 						}
 					}
-					int n = 999999;
+					int smallestArea = 999999;
 					foreach (VideoFormat format in list)
 					{
-						int s = format.Width * format.Height;
-						if (s < n)
+						int area = format.Width * format.Height;
+						if (area < smallestArea)
 						{
-							n = s;
+							smallestArea = area;
 							selected = format;
 						}
 					}
@@ -370,14 +368,14 @@ namespace CameraMouse.VideoCapture
 			}
 		}
 
-		private static String WalkClass(Type MyType, Guid guid)
+		private static String WalkClass(Type type, Guid guid)
 		{
-			object od = null;
-			FieldInfo[] myFields = MyType.GetFields();
+			object value = null;
+			FieldInfo[] myFields = type.GetFields();
 			foreach (FieldInfo myField in myFields)
 			{
-				od = myField.GetValue(od);
-				if (Guid.Equals((Guid)od, guid))
+				value = myField.GetValue(value);
+				if (Guid.Equals((Guid)value, guid))
 				{
 					return myField.Name;
 				}
@@ -418,24 +416,24 @@ namespace CameraMouse.VideoCapture
 
 		public Boolean Start()
 		{
-			Boolean ab = false;
+			Boolean started = false;
 			if (this.State != VideoSourceState.Running && this.mediaControl.Run() == 0)
 			{
 				this.State = VideoSourceState.Running;
-				ab = true;
+				started = true;
 			}
-			return ab;
+			return started;
 		}
 
 		public bool Stop()
 		{
-			bool ab = false;
+			bool stopped = false;
 			if (this.mediaControl.Stop() == 0)
 			{
 				this.State = VideoSourceState.Stopped;
-				ab = true;
+				stopped = true;
 			}
-			return ab;
+			return stopped;
 		}
 
 		private void CloseGraph()
@@ -444,8 +442,7 @@ namespace CameraMouse.VideoCapture
 			{
 				if (this.graph != null)
 				{
-					IMediaControl iMediaControl = ((IMediaControl)this.graph);
-					Int32 hr = iMediaControl.Stop();
+					((IMediaControl)this.graph).Stop();
 				}
 			}
 			catch (Exception)
@@ -453,17 +450,17 @@ namespace CameraMouse.VideoCapture
 			}
 			if (this.graph != null)
 			{
-				Int32 intR = Marshal.ReleaseComObject(this.graph);
+				Marshal.ReleaseComObject(this.graph);
 				this.graph = null;
 			}
 			if (this.videoControl != null)
 			{
-				Int32 intR = Marshal.ReleaseComObject(this.videoControl);
+				Marshal.ReleaseComObject(this.videoControl);
 				this.videoControl = null;
 			}
 			if (this.stillPin != null)
 			{
-				Int32 intR = Marshal.ReleaseComObject(this.stillPin);
+				Marshal.ReleaseComObject(this.stillPin);
 				this.stillPin = null;
 			}
 		}
@@ -485,14 +482,10 @@ namespace CameraMouse.VideoCapture
 				try
 				{
 					this.Start();
-					int width, height;
 					Size size = this.FrameSize;
-					width = size.Width;
-					Size size2 = this.FrameSize;
-					height = size2.Height;
 					if (this.frameBuffer != IntPtr.Zero)
 					{
-						CopyMemory(destination, this.frameBuffer, width * height * this.bytesPerPixel);
+						CopyMemory(destination, this.frameBuffer, size.Width * size.Height * this.bytesPerPixel);
 						copied = true;
 					}
 				}
@@ -548,10 +541,10 @@ namespace CameraMouse.VideoCapture
 					hr = VideoSource.OleCreatePropertyFrame(owner, 0, 0, filterInfo.achName, 1, ref filterObject, propPageCLSIDList.cElems, propPageCLSIDList.pElems, 0, 0, IntPtr.Zero);
 					DsError.ThrowExceptionForHR(hr);
 					Marshal.FreeCoTaskMem(propPageCLSIDList.pElems);
-					Int32 intR = Marshal.ReleaseComObject(specifyPropertyPages);
+					Marshal.ReleaseComObject(specifyPropertyPages);
 					if (filterInfo.pGraph != null)
 					{
-						Int32 graphR = Marshal.ReleaseComObject(filterInfo.pGraph);
+						Marshal.ReleaseComObject(filterInfo.pGraph);
 					}
 				}
 			}
@@ -563,7 +556,7 @@ namespace CameraMouse.VideoCapture
 				if (baseFilter != null)
 				{
 					this.graph.RemoveFilter(baseFilter);
-					Int32 intR = Marshal.ReleaseComObject(baseFilter);
+					Marshal.ReleaseComObject(baseFilter);
 					baseFilter = null;
 				}
 			}
@@ -600,7 +593,7 @@ namespace CameraMouse.VideoCapture
 
 		int ISampleGrabberCB.SampleCB(double SampleTime, IMediaSample pSample)
 		{
-			int hr = Marshal.ReleaseComObject(pSample);
+			Marshal.ReleaseComObject(pSample);
 			return 0;
 		}
 
