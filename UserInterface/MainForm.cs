@@ -351,7 +351,7 @@ namespace CameraMouse.UserInterface
 				Invoke(new MessageBoxInvoker(PrintMessageBox), new object[2] {msg, caption});
 				return;
 			}
-			DialogResult result = MessageBox.Show(this, msg, caption);
+			MessageBox.Show(this, msg, caption);
 		}
 
 		private void HideForm()
@@ -986,7 +986,7 @@ namespace CameraMouse.UserInterface
 			RegistryKey key = Registry.CurrentUser.OpenSubKey(registryKeyPath, true);
 			if (key == null)
 			{
-				DialogResult result = MessageBox.Show("Can't find registry key " + swapMouseButtonsProperty);
+				MessageBox.Show("Can't find registry key " + swapMouseButtonsProperty);
 				return;
 			}
 			string mouseRightClickReversed = key.GetValue(swapMouseButtonsProperty) as string;
@@ -1017,7 +1017,7 @@ namespace CameraMouse.UserInterface
 
 		private void CurrentFrameLock_Disposed(object sender, EventArgs e)
 		{
-			bool imageLockHeld = _currentFrameLock.WaitOne();	// the image threads may still be using it
+			_currentFrameLock.WaitOne();	// the image threads may still be using it
 			if (_currentFrame != null)
 				_currentFrame.Dispose();
 			_currentFrameLock.ReleaseMutex();
@@ -1056,7 +1056,7 @@ namespace CameraMouse.UserInterface
 			{
 				if( BlockMouseClicks )
 					return;
-				CvPoint2D32f feature_pos = new CvPoint2D32f( e.X, (float)e.Y );
+				CvPoint2D32f feature_pos = new CvPoint2D32f( e.X, e.Y );
 				ScaleDisplayToCamera(ref feature_pos);
 				JustClickedFeatureToTrack = true;
 				if (CurrentConfig.AutoCenterMode == CameraMouseConfig.AutoCenter.ClickOnFeature)
@@ -1190,12 +1190,10 @@ namespace CameraMouse.UserInterface
 
 		private void CenterSelect_Paint(object sender, PaintEventArgs e)
 		{
-			bool imageLockHeld = _currentFrameLock.WaitOne();
+			_currentFrameLock.WaitOne();
 			Graphics g = Graphics.FromImage(_currentFrame);
-			float widthRatio = CAMERA_FIELD_OF_VISION;
-			int boxWidth = (int)(widthRatio * m_camera.FrameSize.Width);
-			float heightRatio = TARGET_FIELD_OF_VISION;
-			int boxHeight = (int)(heightRatio * m_camera.FrameSize.Height);
+			int boxWidth = (int)(CAMERA_FIELD_OF_VISION * m_camera.FrameSize.Width);
+			int boxHeight = (int)(TARGET_FIELD_OF_VISION * m_camera.FrameSize.Height);
 			int x = (int)(CurrentVideoSize.Width / 2f);
 			int y = (int)(CurrentVideoSize.Height / 2f);
 			g.DrawRectangle(RedPen, x - boxWidth / 2, y - boxHeight / 2, boxWidth, boxHeight);
@@ -1224,7 +1222,7 @@ namespace CameraMouse.UserInterface
 
 		public void TrackingPaint(object sender, PaintEventArgs e)
 		{
-			bool imageLockHeld = _currentFrameLock.WaitOne();
+			_currentFrameLock.WaitOne();
 			Graphics g;
 			RectangleF box = new RectangleF();
 			try
@@ -1393,7 +1391,7 @@ namespace CameraMouse.UserInterface
 
 		public void StopThread(string key)
 		{
-			bool stopped = StopThread(key, BaseThread.NO_TIMEOUT);
+			StopThread(key, BaseThread.NO_TIMEOUT);
 		}
 
 		public bool StopThread(string key, int timeout_ms)
@@ -1474,10 +1472,10 @@ namespace CameraMouse.UserInterface
 			{
 				try
 				{
-					bool imageLockHeld = _currentFrameLock.WaitOne();
+					_currentFrameLock.WaitOne();
 					rect = new Rectangle(0, 0, _currentFrame.Width, _currentFrame.Height);
 					BitmapData data = _currentFrame.LockBits(rect, ImageLockMode.ReadWrite, _currentFrame.PixelFormat);
-					bool grabbed = m_camera.GrabFrame(data.Scan0);
+					m_camera.GrabFrame(data.Scan0);
 					_currentFrame.UnlockBits(data);
 					if (CurrentConfig.FlipImage)
 					{
@@ -1504,7 +1502,7 @@ namespace CameraMouse.UserInterface
 		{
 			if (videoDisplay.InvokeRequired)
 			{
-				IAsyncResult result = BeginInvoke(new IndInvoker(RefreshVideoDisplay));
+				BeginInvoke(new IndInvoker(RefreshVideoDisplay));
 				return;
 			}
 			videoDisplay.Refresh();
@@ -1689,12 +1687,12 @@ namespace CameraMouse.UserInterface
 
 			if (m_camera != null)
 			{
-				bool stopped = m_camera.Stop();
+				m_camera.Stop();
 				m_camera.Dispose();
 				m_camera = null;
 			}
 
-			bool imageLockHeld = _currentFrameLock.WaitOne();
+			_currentFrameLock.WaitOne();
 
 			if( _currentFrame != null )
 			{
@@ -1720,7 +1718,7 @@ namespace CameraMouse.UserInterface
 			else
 			{
 				CameraSelector cameraSelector = new CameraSelector(monikers);
-				DialogResult result = cameraSelector.ShowDialog();
+				cameraSelector.ShowDialog();
 				if( cameraSelector.Selection != "" )
 				{
 					m_camera = new CameraSource(cameraSelector.Selection);
@@ -1732,13 +1730,13 @@ namespace CameraMouse.UserInterface
 				}
 			}
 
-			bool isLive = m_camera.Start(m_config.AutoCameraRestart);
+			m_camera.Start(m_config.AutoCameraRestart);
 			m_config.VideoSourceName = m_camera.GetDisplayName();
 			CurrentVideoSize = m_camera.FrameSize;
 			ComputeVideoRatios();
 			SetUserInterfaceFontSize();
 
-			imageLockHeld = _currentFrameLock.WaitOne();
+			_currentFrameLock.WaitOne();
 
 			if( _currentFrame == null )
 			{
@@ -1982,8 +1980,8 @@ namespace CameraMouse.UserInterface
 				}
 				else if (offsetType == ResetOffsetType.CurrentCursorPos)
 				{
-					bool gotPos = User32.GetCursorPos(out cursor);
-					cursorInImage = ScreenToImage(new PointF((float)cursor.X, (float)cursor.Y));
+					User32.GetCursorPos(out cursor);
+					cursorInImage = ScreenToImage(new PointF(cursor.X, cursor.Y));
 					m_offset.x = cursorInImage.X - p.x;
 					m_offset.y = cursorInImage.Y - p.y;
 				}
@@ -2336,17 +2334,17 @@ namespace CameraMouse.UserInterface
 
 			public ProcessKillerThread() : base("ProcessKiller")
 			{
-				string[] names = new string[9];
-				names[0] = "QuickCam";
-				names[1] = "LWS";
-				names[2] = "Launcher_Main";
-				names[3] = "YouCam";
-				names[4] = "LifeEnC2";
-				names[5] = "MSCam32";
-				names[6] = "CTLVCentral3";
-				names[7] = "Dell Webcam Central";
-				names[8] = "Dell Webcam Manager";
-				m_processNames = names;
+				m_processNames = new string[] {
+					"QuickCam",
+					"LWS",
+					"Launcher_Main",
+					"YouCam",
+					"LifeEnC2",
+					"MSCam32",
+					"CTLVCentral3",
+					"Dell Webcam Central",
+					"Dell Webcam Manager"
+				};
 			}
 
 			protected override void thread_task()
@@ -2452,7 +2450,7 @@ namespace CameraMouse.UserInterface
 
 			protected virtual void NewImage(object sender)
 			{
-				bool signaled = _wait.Set();
+				_wait.Set();
 			}
 		}
 
@@ -2467,7 +2465,7 @@ namespace CameraMouse.UserInterface
 
 			protected override void thread_task()
 			{
-				bool reset = _wait.Reset();
+				_wait.Reset();
 				while (!Quit && !m_form.Quit)
 				{
 					if (_wait.WaitOne(100))
@@ -2507,7 +2505,7 @@ namespace CameraMouse.UserInterface
 
 			protected override void thread_task()
 			{
-				bool reset = _wait.Reset();
+				_wait.Reset();
 				m_form.SetMessage2("Acquiring video signal.", Color.Black);
 				if (!WaitForVideo())
 				{
@@ -2537,7 +2535,7 @@ namespace CameraMouse.UserInterface
 				Rectangle rect = new Rectangle();
 				while (!done)
 				{
-					bool imageLockHeld = m_form._currentFrameLock.WaitOne();
+					m_form._currentFrameLock.WaitOne();
 					rect = new Rectangle(0, 0, m_form._currentFrame.Width, m_form._currentFrame.Height);
 					BitmapData data = m_form._currentFrame.LockBits(rect, ImageLockMode.ReadWrite, m_form._currentFrame.PixelFormat);
 					CvImageWrapper frame = new CvImageWrapper(data.Scan0, rect.Width, rect.Height);
@@ -2602,7 +2600,7 @@ namespace CameraMouse.UserInterface
 				int height = m_form.Camera.FrameSize.Height;
 				int detections = 0;
 				CvPoint2D32f eyePos = new CvPoint2D32f();
-				bool reset = _wait.Reset();
+				_wait.Reset();
 				m_form.BlockMouseClicks = true;
 				CvSize size = new CvSize(m_form.CurrentVideoSize.Width, m_form.CurrentVideoSize.Height);
 				CvImageWrapper grayImage = new CvImageWrapper(size, m_form.CurrentConfig.ImageDepth, m_form.CurrentConfig.ImageChannels);
@@ -2614,7 +2612,7 @@ namespace CameraMouse.UserInterface
 				{
 					if (_wait.WaitOne(100))
 					{
-						bool imageLockHeld = m_form._currentFrameLock.WaitOne();
+						m_form._currentFrameLock.WaitOne();
 						rect = new Rectangle(0, 0, m_form._currentFrame.Width, m_form._currentFrame.Height);
 						BitmapData data = m_form._currentFrame.LockBits(rect, ImageLockMode.ReadWrite, m_form._currentFrame.PixelFormat);
 						CvImageWrapper frame = new CvImageWrapper(data.Scan0, width, height);
@@ -2759,7 +2757,7 @@ namespace CameraMouse.UserInterface
 			private bool MoveCursor(CvPoint2D32f p)
 			{
 				p = ToAbsolute(p);
-				IMouseSimulator mouse = m_inputSimulator.Mouse.MoveMouseTo((double)p.x, (double)p.y);
+				m_inputSimulator.Mouse.MoveMouseTo(p.x, p.y);
 				return false;
 			}
 
@@ -2807,7 +2805,7 @@ namespace CameraMouse.UserInterface
 				{
 					if (m_lastForegroundWindow != 0)
 					{
-						int result = User32.SetForegroundWindow(m_lastForegroundWindow);
+						User32.SetForegroundWindow(m_lastForegroundWindow);
 					}
 				}
 			}
@@ -2822,7 +2820,7 @@ namespace CameraMouse.UserInterface
 				if (pos.X == lastPos.X && pos.Y == lastPos.Y || force)
 				{
 					TimeSpan stillTime = DateTime.Now - stillSince;
-					int autoStartTicks = m_form.CurrentConfig.AutoStartSeconds * 10000000;
+					long autoStartTicks = m_form.CurrentConfig.AutoStartSeconds * TimeSpan.TicksPerSecond;
 					if ((autoStartTicks < stillTime.Ticks || force) && !m_form.VKeyboardFocus)
 					{
 						m_form.ControlCursor = true;
@@ -2971,7 +2969,7 @@ namespace CameraMouse.UserInterface
 				input.data.mouse.dx = x;
 				input.data.mouse.dy = y;
 				MouseHook.SimulatingInput = true;
-				uint sent = SendInput(1u, ref input, Marshal.SizeOf(typeof(INPUT)));
+				SendInput(1u, ref input, Marshal.SizeOf(typeof(INPUT)));
 				MouseHook.SimulatingInput = false;
 			}
 
