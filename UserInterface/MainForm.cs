@@ -212,7 +212,7 @@ namespace CameraMouse.UserInterface
 			UpdateStyles();
 			FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.MainForm_FormClosing);
 			videoDisplay.SizeChanged += new System.EventHandler(this.VideoDisplay_SizeChanged);
-			Disposed += new System.EventHandler(this.CurrentFrameLock_Disposed);
+			Disposed += new System.EventHandler(this.MainForm_Disposed);
 			InitializeConfig();
 			Visible_54321_Btn(CurrentConfig.Show54321Button);
 			runRoutineBtn.Visible = CurrentConfig.Show54321Button;
@@ -244,7 +244,7 @@ namespace CameraMouse.UserInterface
 			{
 				StartAnimation();
 			}
-			CreateRightClickReversedPrompt();
+			ReadMouseButtonsSwapped();
 			StartThread("CameraWatcher");
 		}
 
@@ -979,7 +979,7 @@ namespace CameraMouse.UserInterface
 		/// <summary>
 		/// Reads the user's swapped mouse buttons preference so that clicks are sent to the primary button.
 		/// </summary>
-		private void CreateRightClickReversedPrompt()
+		private void ReadMouseButtonsSwapped()
 		{
 			string registryKeyPath = "Control Panel\\Mouse";
 			string swapMouseButtonsProperty = "SwapMouseButtons";
@@ -1015,7 +1015,7 @@ namespace CameraMouse.UserInterface
 			SetUserInterfaceFontSize();
 		}
 
-		private void CurrentFrameLock_Disposed(object sender, EventArgs e)
+		private void MainForm_Disposed(object sender, EventArgs e)
 		{
 			_currentFrameLock.WaitOne();	// the image threads may still be using it
 			if (_currentFrame != null)
